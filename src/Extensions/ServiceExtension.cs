@@ -42,6 +42,9 @@ using Quartz;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Cache = Common.Frame.Enums.Cache;
+using CronTask = Common.Frame.Enums.CronTask;
+using Database = Common.Frame.Enums.Database;
 
 namespace Common.Frame.Extensions
 {
@@ -193,7 +196,7 @@ namespace Common.Frame.Extensions
         /// Registers a pooled FrameContext. Pooling reuses context instances, so the configuration
         /// delegate must not capture per-request state.
         /// </summary>
-        private static IServiceCollection AddDatabase(this IServiceCollection services, DatabaseOption option)
+        internal static IServiceCollection AddDatabase(this IServiceCollection services, DatabaseOption option)
         {
             if (!option.IsEnable) return services;
 
@@ -262,7 +265,7 @@ namespace Common.Frame.Extensions
             return services;
         }
 
-        private static IServiceCollection AddCache(this IServiceCollection services, CacheOption option)
+        internal static IServiceCollection AddCache(this IServiceCollection services, CacheOption option)
         {
             if (!option.IsEnable) return services;
 
@@ -284,7 +287,7 @@ namespace Common.Frame.Extensions
             return services;
         }
 
-        private static IServiceCollection AddEventBus(this IServiceCollection services, EventBusOption option)
+        internal static IServiceCollection AddEventBus(this IServiceCollection services, EventBusOption option)
         {
             if (!option.IsEnable) return services;
 
@@ -305,7 +308,7 @@ namespace Common.Frame.Extensions
             return services;
         }
 
-        private static IServiceCollection AddCronTask(this IServiceCollection services, CronTaskOption option, IConfiguration configuration)
+        internal static IServiceCollection AddCronTask(this IServiceCollection services, CronTaskOption option, IConfiguration configuration)
         {
             if (!option.IsEnable) return services;
 

@@ -7,7 +7,6 @@ using Common.Frame.Contexts;
 using Common.Frame.Dtos.Account;
 using Common.Frame.Entities.Account;
 using Common.Frame.Models.Account;
-using Common.Frame.Services.Account.Extensions;
 using Common.Frame.Services.Account.Interfaces;
 using Common.Service.Pager;
 using Common.Service.Pager.Models;

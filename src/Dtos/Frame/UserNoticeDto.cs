@@ -1,0 +1,24 @@
+using Common.Service.Dtos;
+
+namespace Common.Frame.Dtos.Frame;
+
+/// <summary>
+/// 用户通知
+/// </summary>
+public class UserNoticeDto : AuditDto
+{
+    /// <summary>
+    /// 用户编号
+    /// </summary>
+    public string UserId { get; set; }
+
+    /// <summary>
+    /// 通知编号
+    /// </summary>
+    public string NoticeId { get; set; }
+
+    /// <summary>
+    /// 是否已读
+    /// </summary>
+    public bool IsRead { get; set; }
+}

@@ -1,0 +1,79 @@
+using Common.Service.Entities;
+
+namespace Common.Frame.Entities.Account;
+
+/// <summary>
+/// 用户；IsEnable 默认启用
+/// </summary>
+public class UserEntity : AuditEntity
+{
+    /// <summary>
+    /// 登录名
+    /// </summary>
+    public string Username { get; set; }
+
+    /// <summary>
+    /// 密码
+    /// </summary>
+    public string Password { get; set; }
+
+    /// <summary>
+    /// 姓名
+    /// </summary>
+    public string Name { get; set; }
+
+    /// <summary>
+    /// 昵称
+    /// </summary>
+    public string Nick { get; set; }
+
+    /// <summary>
+    /// 性别
+    /// </summary>
+    public string Gender { get; set; }
+
+    /// <summary>
+    /// 生日
+    /// </summary>
+    public DateTime Birthday { get; set; }
+
+    /// <summary>
+    /// 电话
+    /// </summary>
+    public string Phone { get; set; }
+
+    /// <summary>
+    /// 邮箱
+    /// </summary>
+    public string Mail { get; set; }
+
+    /// <summary>
+    /// 头像
+    /// </summary>
+    public string Avatar { get; set; }
+
+    /// <summary>
+    /// 是否在线
+    /// </summary>
+    public bool IsOnline { get; set; }
+
+    /// <summary>
+    /// 是否系统用户
+    /// </summary>
+    public bool IsSystem { get; set; }
+
+    /// <summary>
+    /// 是否启用
+    /// </summary>
+    public bool IsEnable { get; set; } = true;
+
+    /// <summary>
+    /// 用户角色
+    /// </summary>
+    public List<UserRoleEntity> UserRoles { get; set; }
+
+    /// <summary>
+    /// 用户组织
+    /// </summary>
+    public List<UserOrgEntity> UserOrgs { get; set; }
+}

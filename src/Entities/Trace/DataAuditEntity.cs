@@ -1,0 +1,24 @@
+using Common.Service.Entities;
+
+namespace Common.Frame.Entities.Trace;
+
+/// <summary>
+/// 数据审计
+/// </summary>
+public class DataAuditEntity : AuditEntity
+{
+    /// <summary>
+    /// 表名
+    /// </summary>
+    public string TableName { get; set; }
+
+    /// <summary>
+    /// 变更类型（Added、Modified、Deleted）
+    /// </summary>
+    public string ChangeType { get; set; }
+
+    /// <summary>
+    /// 变更后的值（JSON）
+    /// </summary>
+    public string Values { get; set; }
+}

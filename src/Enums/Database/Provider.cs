@@ -1,0 +1,11 @@
+namespace Common.Frame.Enums.Database;
+
+/// <summary>
+/// 数据库提供者
+/// </summary>
+public enum Provider
+{
+    SqlServer,
+    PostgreSql,
+    Sqlite
+}

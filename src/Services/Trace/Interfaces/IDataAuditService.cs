@@ -1,0 +1,17 @@
+using Common.Frame.Dtos.Trace;
+using Common.Service.Services.Interfaces;
+
+namespace Common.Frame.Services.Trace.Interfaces;
+
+/// <summary>
+/// 数据审计服务
+/// </summary>
+public interface IDataAuditService : IAuditService<DataAuditDto>
+{
+    Task<int> DeleteM3Async();
+    Task<int> DeleteM1Async();
+    Task<int> DeleteW1Async();
+    Task<int> DeleteD1Async();
+    Task<int> DeleteDayAsync(double day = 30);
+    Task<int> DeleteAllAsync();
+}
