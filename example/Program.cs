@@ -5,7 +5,8 @@ using Common.Frame.Options;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Hosting;
 
-var builder = Host.CreateApplicationBuilder(args);
+// The settings are read beside the program, wherever it is started from.
+var builder = Host.CreateApplicationBuilder(new HostApplicationBuilderSettings { Args = args, ContentRootPath = AppContext.BaseDirectory });
 
 builder.Services.AddFrame(builder.Configuration, "Example", builder.Configuration["ActivationCode"], () => builder.Configuration.GetSection("Frame").Get<FrameOption>());
 

@@ -46,7 +46,7 @@ namespace Common.EntityFramework.Services
         public async Task<int> CommitAsync()
         {
             var rows = await DbContext.SaveChangesAsync();
-            if (DbContext.Database.CurrentTransaction is not null) await DbContext.Database.CommitTransactionAsync();
+            await DbContext.Database.CommitTransactionAsync();
             return rows;
         }
 

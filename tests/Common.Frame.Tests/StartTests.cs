@@ -32,7 +32,7 @@ public class StartTests
     {
         var root = AppContext.BaseDirectory;
         while (!Directory.Exists(Path.Combine(root, "example"))) root = Path.GetDirectoryName(root);
-        var start = new ProcessStartInfo("dotnet", "run") { WorkingDirectory = Path.Combine(root, "example"), RedirectStandardOutput = true, RedirectStandardError = true };
+        var start = new ProcessStartInfo("dotnet", "run --project example") { WorkingDirectory = root, RedirectStandardOutput = true, RedirectStandardError = true };
 
         using var process = Process.Start(start);
         var output = process.StandardOutput.ReadToEndAsync();
