@@ -100,8 +100,10 @@ public class BackgroundTests
 
         if (store != Enums.CronTask.Provider.Memory)
         {
-            var table = store == Enums.CronTask.Provider.Sqlite ? "QRTZ_JOB_DETAILS" : "quartz.qrtz_job_details";
-            var stored = provider.Get<FrameContext>().Database.SqlQueryRaw<string>("SELECT job_name AS \"Value\" FROM " + table).ToList();
+            var database = provider.Get<FrameContext>().Database;
+            var stored = (store == Enums.CronTask.Provider.Sqlite
+                ? database.SqlQuery<string>($"SELECT job_name AS \"Value\" FROM QRTZ_JOB_DETAILS")
+                : database.SqlQuery<string>($"SELECT job_name AS \"Value\" FROM quartz.qrtz_job_details")).ToList();
             Assert.Equal(name, Assert.Single(stored));
         }
     }

@@ -28,7 +28,7 @@ public class StartTests
     }
 
     [Fact]
-    public void Example_WithoutValidActivationCode_LogsTheRefusalAndExitsZero()
+    public async Task Example_WithoutValidActivationCode_LogsTheRefusalAndExitsZero()
     {
         var root = AppContext.BaseDirectory;
         while (!Directory.Exists(Path.Combine(root, "example"))) root = Path.GetDirectoryName(root);
@@ -36,13 +36,13 @@ public class StartTests
 
         using var process = Process.Start(start);
         var output = process.StandardOutput.ReadToEndAsync();
-        process.StandardError.ReadToEnd();
-        Assert.True(process.WaitForExit(TimeSpan.FromMinutes(5)));
+        _ = process.StandardError.ReadToEndAsync();
+        await process.WaitForExitAsync(new CancellationTokenSource(TimeSpan.FromMinutes(5)).Token);
 
         Assert.Equal(0, process.ExitCode);
-        Assert.Matches(@"RequestCode: \[[0-9A-F]{32}\]", output.Result);
-        Assert.Contains("ActivationCode: []", output.Result);
-        Assert.Contains("not valid", output.Result);
+        Assert.Matches(@"RequestCode: \[[0-9A-F]{32}\]", await output);
+        Assert.Contains("ActivationCode: []", await output);
+        Assert.Contains("not valid", await output);
     }
 
     [Fact]
