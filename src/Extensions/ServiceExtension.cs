@@ -97,6 +97,8 @@ namespace Common.Frame.Extensions
             if (!validateAppResult.Success)
             {
                 logger.LogError(validateAppResult.Message);
+                // Disposing the throwaway provider flushes the console logger before the process ends.
+                provider.Dispose();
                 Environment.Exit(0);
             }
 
