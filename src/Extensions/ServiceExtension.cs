@@ -65,8 +65,9 @@ namespace Common.Frame.Extensions
         public static IServiceCollection AddFrame(this IServiceCollection services, IConfiguration configuration, string appName, string activationCode, Func<FrameOption> setupAction = null)
         {
             // Builds a throwaway provider only to get a logger before the container is finished.
-            // Services resolved here are separate from the final application's instances.
-            var provider = services.BuildServiceProvider();
+            // Services resolved here are separate from the final application's instances, and the
+            // provider is disposed when AddFrame returns.
+            using var provider = services.BuildServiceProvider();
             var logger = provider.GetRequiredService<ILogger<BaseEntity>>();
             var validateAppResult = License.ValidateApp(appName, activationCode);
 

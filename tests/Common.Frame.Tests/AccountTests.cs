@@ -149,7 +149,8 @@ public class AccountTests
         context.AddRange(
             new RolePermissionEntity { RoleId = "Editor", PermissionId = Permission("Account") },
             new RolePermissionEntity { RoleId = "Editor", PermissionId = Permission("AccountUser") },
-            new RolePermissionEntity { RoleId = "Viewer", PermissionId = Permission("Frame") });
+            new RolePermissionEntity { RoleId = "Viewer", PermissionId = Permission("Frame") },
+            new RoleEntity { Id = "Author", UserRoles = [new() { UserId = "Carol" }], RolePermissions = [new() { PermissionId = Permission("Account") }] });
         context.SaveChanges();
         context.Permissions.Where(e => e.Code == "AccountUser").ExecuteUpdate(s => s.SetProperty(e => e.IsEnable, false));
         context.RolePermissions.Add(new() { RoleId = "Editor", PermissionId = Permission("AccountRole") });
@@ -166,6 +167,7 @@ public class AccountTests
         Assert.Equal(3, permissions.GetTreeByUserId("Admin").Count);
 
         Assert.Equal("AccountRole", Assert.Single(await permissions.GetTargetAsync("Carol", "/Account/Role/Index")).Code);
+        Assert.Single(await permissions.GetTargetAsync("Carol", "/Account"));
         Assert.Empty(await permissions.GetTargetAsync("Carol", "/Frame"));
         Assert.False(await permissions.CheckTargetAsync("Carol", "/Account/User/Index"));
         Assert.True(await permissions.CheckTargetAsync("Carol", "/Account"));

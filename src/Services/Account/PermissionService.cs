@@ -50,11 +50,10 @@ public class PermissionService(
         }
         else
         {
-            // A permission granted by two of the user's roles appears once per role, since nothing
-            // here removes duplicates.
+            // Distinct keeps a permission granted by two of the user's roles to one entry.
             List<PermissionDto> result = Repository.DbContext.Set<UserEntity>().Where(e => e.IsEnable)
                 .Where(e => e.Id == userId).SelectMany(e => e.UserRoles).Select(e => e.Role).Where(e => e.IsEnable)
-                .SelectMany(e => e.RolePermissions).Select(e => e.Permission).Where(e => e.IsEnable)
+                .SelectMany(e => e.RolePermissions).Select(e => e.Permission).Where(e => e.IsEnable).Distinct()
                 .OrderBy(e => e.SortNumber).ProjectTo<PermissionDto>(Mapper.ConfigurationProvider).ToList();
             return result;
         }
@@ -78,7 +77,7 @@ public class PermissionService(
             List<PermissionEntity> permissionEntities = await Repository.DbContext.Set<UserEntity>()
                 .Where(e => e.IsEnable).Where(e => e.Id == userId).SelectMany(e => e.UserRoles).Select(e => e.Role)
                 .Where(e => e.IsEnable)
-                .SelectMany(e => e.RolePermissions).Select(e => e.Permission).Where(e => e.IsEnable)
+                .SelectMany(e => e.RolePermissions).Select(e => e.Permission).Where(e => e.IsEnable).Distinct()
                 .OrderBy(e => e.SortNumber).ToListAsync();
             List<PermissionDto> permissionDtos = Mapper.Map<List<PermissionDto>>(permissionEntities);
             return permissionDtos;
@@ -174,7 +173,7 @@ public class PermissionService(
             List<PermissionDto> result = await Repository.DbContext.Set<UserEntity>().Where(e => e.IsEnable)
                 .Where(e => e.Id == userId).SelectMany(e => e.UserRoles).Select(e => e.Role).Where(e => e.IsEnable)
                 .SelectMany(e => e.RolePermissions).Select(e => e.Permission).Where(e => e.IsEnable)
-                .Where(e => e.Target == target)
+                .Where(e => e.Target == target).Distinct()
                 .ProjectTo<PermissionDto>(Mapper.ConfigurationProvider).ToListAsync();
             return result;
         }
