@@ -27,16 +27,16 @@ public class ConfigService(
         // Both sides are upper-cased inside the query, so the match ignores case whatever the
         // database collation is. When several keys differ only by case, which row comes back is
         // not fixed, because the query has no ordering.
-        var userEntity = Repository.Set().FirstOrDefault(e => e.Key.ToUpper() == key.ToUpper());
+        var configEntity = Repository.Set().FirstOrDefault(e => e.Key.ToUpper() == key.ToUpper());
         // When no row matches, the entity is null and the result is passed on as null.
-        var result = Mapper.Map<ConfigDto>(userEntity);
+        var result = Mapper.Map<ConfigDto>(configEntity);
         return result;
     }
 
     public async Task<ConfigDto?> FirstOrDefaultByKeyAsync(string key)
     {
-        var userEntity = await Repository.Set().FirstOrDefaultAsync(e => e.Key.ToUpper() == key.ToUpper());
-        var result = Mapper.Map<ConfigDto>(userEntity);
+        var configEntity = await Repository.Set().FirstOrDefaultAsync(e => e.Key.ToUpper() == key.ToUpper());
+        var result = Mapper.Map<ConfigDto>(configEntity);
         return result;
     }
 
