@@ -33,9 +33,9 @@ public class UserService(IRepository<FrameContext, UserEntity> repository, IMapp
     {
         // The organisation filter applies only when orgId is non-blank and not "Root", so "Root",
         // null or whitespace pages every user, enabled or not.
-        var page1 = await Repository.Set().ProjectTo<UserDto>(Mapper.ConfigurationProvider).WhereIf(e1 => e1.Orgs.Any(e2 => e2.Id == orgId), !string.IsNullOrWhiteSpace(orgId) && orgId != "Root").ToPageAsync(page);
+        var result = await Repository.Set().ProjectTo<UserDto>(Mapper.ConfigurationProvider).WhereIf(e1 => e1.Orgs.Any(e2 => e2.Id == orgId), !string.IsNullOrWhiteSpace(orgId) && orgId != "Root").ToPageAsync(page);
 
-        return page1;
+        return result;
     }
 
     /// <summary>
