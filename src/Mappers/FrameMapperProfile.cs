@@ -24,7 +24,7 @@ public class FrameMapperProfile : Profile
         // user's role or organisation links; those links are changed through their own records.
         CreateMap<UserDto, UserEntity>()
                 .ForMember(d => d.UserRoles, o => o.Ignore())
-                .ForMember(d => d.UserOrgs, o => o.Ignore()); ;
+                .ForMember(d => d.UserOrgs, o => o.Ignore());
 
 
         //角色
@@ -34,11 +34,11 @@ public class FrameMapperProfile : Profile
         // The parent is ignored when mapping back, so only the parent key the object carries sets
         // the tree position.
         CreateMap<OrgDto, OrgEntity>()
-               .ForMember(d => d.Parent, o => o.Ignore()); ;
+               .ForMember(d => d.Parent, o => o.Ignore());
         //权限
         CreateMap<PermissionEntity, PermissionDto>();
         CreateMap<PermissionDto, PermissionEntity>()
-               .ForMember(d => d.Parent, o => o.Ignore()); ;
+               .ForMember(d => d.Parent, o => o.Ignore());
         CreateMap<UserRoleEntity, UserRoleDto>().ReverseMap();
         CreateMap<UserOrgEntity, UserOrgDto>().ReverseMap();
         CreateMap<RolePermissionEntity, RolePermissionDto>().ReverseMap();
